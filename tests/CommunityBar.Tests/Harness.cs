@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Configuration;
+using System.Threading;
+using System.Windows.Forms;
+using CbModel;
+using GroupLab.Networking;
+using Microsoft.Win32;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CommunityBar.Tests
+{
+	/// <summary>
+	/// A shared-dictionary server on a free port of this machine, and models logged in to it
+	/// through the login dialog, their events raised on this thread's message loop.
+	/// </summary>
+	public class Harness : IDisposable
+	{
+		public SharedDictionaryServer Server = new SharedDictionaryServer(0);
+		public Form Window = new Form();
+		private List<MainModel> models = new List<MainModel>();
+
+		public Harness()
+		{
+			Server.Start();
+			GC.KeepAlive(Window.Handle);
+		}
+
+		public string Url
+		{
+			get { return "tcp://localhost:" + Server.Port; }
+		}
+
+		/// <summary>
+		/// Sets a switch of the appSettings that the next MainModel reads.
+		/// </summary>
+		public static void Setting(string key, bool on)
+		{
+			Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+			config.AppSettings.Settings.Remove(key);
+			config.AppSettings.Settings.Add(key, on ? "true" : "false");
+			config.Save();
+			ConfigurationManager.RefreshSection("appSettings");
+		}
+
+		public MainModel NewModel()
+		{
+			MainModel model = new MainModel(new Container());
+			model.SynchronizingObject = Window;
+			models.Add(model);
+			return model;
+		}
+
+		/// <summary>
+		/// Answers the login dialog with OK after putting these values where it reads them from.
+		/// </summary>
+		public static DialogResult Prompt(MainModel model, string email, string name, string initials, string location, string port)
+		{
+			RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\VB and VBA Program Settings\\PritavikCommunityBar\\UserProperties");
+			key.SetValue("email", email);
+			key.SetValue("displayName", name);
+			key.SetValue("initials", initials);
+			key.SetValue("serverLocation", location);
+			key.SetValue("serverName", port);
+			System.Windows.Forms.Timer click = new System.Windows.Forms.Timer();
+			click.Interval = 100;
+			click.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form is PromptForLoginForm && form.Visible)
+					{
+						click.Stop();
+						form.AcceptButton.PerformClick();
+						return;
+					}
+				}
+			};
+			click.Start();
+			return model.PromptForLogin();
+		}
+
+		/// <summary>
+		/// A model logged in as email and started.
+		/// </summary>
+		public MainModel Login(string email, string name)
+		{
+			MainModel model = NewModel();
+			bool started = false;
+			model.Started += delegate { started = true; };
+			Prompt(model, email, name, name, "localhost", Server.Port.ToString());
+			model.Start();
+			WaitFor(() => started);
+			return model;
+		}
+
+		/// <summary>
+		/// A plain connection for reading what the programs stored.
+		/// </summary>
+		public SharedDictionary Observe()
+		{
+			SharedDictionary sd = new SharedDictionary();
+			sd.Url = Url;
+			sd.Open();
+			return sd;
+		}
+
+		/// <summary>
+		/// Runs the message loop until condition holds; fails after ten seconds.
+		/// </summary>
+		public static void WaitFor(Func<bool> condition)
+		{
+			DateTime end = DateTime.Now.AddSeconds(10);
+			while (!condition())
+			{
+				if (DateTime.Now > end)
+				{
+					throw new TimeoutException("condition not met");
+				}
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+		}
+
+		/// <summary>
+		/// Runs the message loop a little, for what should not happen.
+		/// </summary>
+		public static void Settle()
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(300);
+			while (DateTime.Now < end)
+			{
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+		}
+
+		public void Dispose()
+		{
+			foreach (MainModel model in models)
+			{
+				model.Stop();
+			}
+			Server.Stop();
+			Window.Dispose();
+		}
+	}
+}

@@ -1,0 +1,108 @@
+using System.Linq;
+using System.Windows.Forms;
+using CbModel;
+using ChatItem;
+using Xunit;
+
+namespace CommunityBar.Tests
+{
+	/// <summary>
+	/// Chat and presence items posted into a place, with two programs on one server.
+	/// </summary>
+	public class ItemTests
+	{
+		/// <summary>
+		/// Ann and Bob both joined to a new place; gives each one's joined Place.
+		/// </summary>
+		private static Place[] JoinedPlace(Harness h, out MainModel ann, out MainModel bob)
+		{
+			ann = h.Login("ann@example.org", "Ann");
+			bob = h.Login("bob@example.org", "Bob");
+			Place lab = PlaceTests.Create(ann, bob, "Lab");
+			return new Place[] { PlaceTests.Join(ann, lab), PlaceTests.Join(bob, lab) };
+		}
+
+		public static T Find<T>(Control parent, System.Func<T, bool> match = null) where T : Control
+		{
+			foreach (Control c in parent.Controls)
+			{
+				T found = c is T && (match == null || match((T)c)) ? (T)c : Find<T>(c, match);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		[Fact]
+		public void AChatMessageSentInOneProgramShowsInTheOther()
+		{
+			using (Harness h = new Harness())
+			{
+				MainModel ann, bob;
+				Place[] lab = JoinedPlace(h, out ann, out bob);
+				lab[0].CreateItem("Chat");
+				Harness.WaitFor(() => lab[0].Items.Count == 1 && lab[1].Items.Count == 1);
+				Item annChat = lab[0].Items.Cast<Item>().Single(), bobChat = lab[1].Items.Cast<Item>().Single();
+				Assert.Equal("Chat", bobChat.Type);
+				Assert.True(annChat.Master);
+				Assert.False(bobChat.Master);
+				int importance = 0;
+				bobChat.ImportanceChangedUp += delegate(object s, SideItem.ChangeEventArgs e) { importance = e.Importance; };
+				Control bobTile = bobChat.GetTile(50);
+				Control bobView = bobChat.GetTransientFocus(new System.Drawing.Size(150, 150));
+
+				Control annView = annChat.GetTransientFocus(new System.Drawing.Size(150, 150));
+				h.Window.Controls.Add(annView);
+				h.Window.Show();
+				Find<RichTextBox>(annView, b => !b.ReadOnly).Text = "hello Bob";
+				Find<Button>(annView).PerformClick();
+
+				Harness.WaitFor(() => importance == 10);
+				Assert.Contains("hello Bob", Find<RichTextBox>(bobView).Text);
+				Assert.Equal(lab[1].Colour.NewColour, Find<Label>(bobTile).BackColor);
+				Assert.Equal(lab[0].Colour.BaseColour, Find<Label>(annChat.GetTile(50)).BackColor);
+			}
+		}
+
+		[Fact]
+		public void APresenceIsPostedOncePerMemberAndShowsWhetherTheyAreOnline()
+		{
+			using (Harness h = new Harness())
+			{
+				MainModel ann, bob;
+				Place[] lab = JoinedPlace(h, out ann, out bob);
+				lab[1].CreateItem("Presence");
+				lab[1].CreateItem("Presence");
+				Harness.WaitFor(() => lab[0].Items.Count == 1);
+				Harness.Settle();
+				Assert.Single(lab[0].Items);
+				Label tile = (Label)lab[0].Items.Cast<Item>().Single().GetTile(50);
+				Assert.Equal("Bob\nOnline", tile.Text);
+
+				bob.Stop();
+				Harness.WaitFor(() => tile.Text == "Bob\nOffline");
+			}
+		}
+
+		[Fact]
+		public void LeavingAPlaceTakesTheMembersPresenceWithIt()
+		{
+			using (Harness h = new Harness())
+			{
+				MainModel ann, bob;
+				Place[] lab = JoinedPlace(h, out ann, out bob);
+				lab[1].CreateItem("Presence");
+				lab[1].CreateItem("Chat");
+				Harness.WaitFor(() => lab[0].Items.Count == 2);
+				Item removed = null;
+				lab[0].ItemRemoved += delegate(object s, ItemEventArgs e) { removed = e.Item; };
+				bob.Owner.UnsubscribePlace(lab[1]);
+				Harness.WaitFor(() => removed != null);
+				Assert.Equal("Presence", removed.Type);
+				Assert.Equal("Chat", lab[0].Items.Cast<Item>().Single().Type);
+			}
+		}
+	}
+}
