@@ -140,6 +140,7 @@ namespace CommunityBar
 			{
 				contacts = new ContactsSection(mainModel);
 			}
+			disconnectedButton.Text = "Disconnected. Connect?";
 			disconnectedButton.Visible = true;
 			disconnectedButton.Enabled = true;
 		}

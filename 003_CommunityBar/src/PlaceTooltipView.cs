@@ -6,6 +6,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using BarInterface;
 using CbModel;
+using Item = CbModel.Item;
 
 namespace CommunityBar
 {
