@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Configuration;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using CbModel;
@@ -34,21 +34,17 @@ namespace CommunityBar.Tests
 		}
 
 		/// <summary>
-		/// Sets a switch of the appSettings that the next MainModel reads.
+		/// A model on this thread; each named switch (a field MainModel fills from the appSettings)
+		/// is turned on.
 		/// </summary>
-		public static void Setting(string key, bool on)
-		{
-			Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-			config.AppSettings.Settings.Remove(key);
-			config.AppSettings.Settings.Add(key, on ? "true" : "false");
-			config.Save();
-			ConfigurationManager.RefreshSection("appSettings");
-		}
-
-		public MainModel NewModel()
+		public MainModel NewModel(params string[] switches)
 		{
 			MainModel model = new MainModel(new Container());
 			model.SynchronizingObject = Window;
+			foreach (string name in switches)
+			{
+				typeof(MainModel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(model, true);
+			}
 			models.Add(model);
 			return model;
 		}
@@ -85,9 +81,9 @@ namespace CommunityBar.Tests
 		/// <summary>
 		/// A model logged in as email and started.
 		/// </summary>
-		public MainModel Login(string email, string name)
+		public MainModel Login(string email, string name, params string[] switches)
 		{
-			MainModel model = NewModel();
+			MainModel model = NewModel(switches);
 			bool started = false;
 			model.Started += delegate { started = true; };
 			Prompt(model, email, name, name, "localhost", Server.Port.ToString());

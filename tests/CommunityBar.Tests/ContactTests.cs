@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Linq;
+using CbModel;
+using Xunit;
+
+namespace CommunityBar.Tests
+{
+	/// <summary>
+	/// Contact lists in contacts mode, with two programs on one server.
+	/// </summary>
+	public class ContactTests
+	{
+		private static ContactList CreateList(MainModel model, string name)
+		{
+			ContactList list = null;
+			model.Owner.ContactListAdded += delegate(object s, ContactListEventArgs e) { list = e.ContactList; };
+			model.Owner.CreateContactList(name);
+			Harness.WaitFor(() => list != null);
+			return list;
+		}
+
+		[Fact]
+		public void AContactListFollowsItsContactsLoggingInAndOut()
+		{
+			using (Harness h = new Harness())
+			{
+				MainModel ann = h.Login("ann@example.org", "Ann", "contactsMode");
+				MainModel bob = h.Login("bob@example.org", "Bob", "contactsMode");
+				ContactList friends = CreateList(ann, "Friends");
+				Assert.Equal("Friends", friends.Name);
+				Assert.Equal("Ann", friends.Presence.Owner.DisplayName);
+
+				List<string> events = new List<string>();
+				friends.ContactAdded += delegate(object s, PersonEventArgs e) { events.Add("added " + e.Person); };
+				friends.ContactRemoved += delegate(object s, PersonEventArgs e) { events.Add("removed " + e.Person); };
+				friends.ContactLoggedIn += delegate(object s, PersonEventArgs e) { events.Add("in " + e.Person); };
+				friends.ContactLoggedOut += delegate(object s, PersonEventArgs e) { events.Add("out " + e.Person); };
+				Person bobForAnn = null;
+				Harness.WaitFor(() => (bobForAnn = ann.People.Cast<Person>().FirstOrDefault(p => p.DisplayName == "Bob")) != null);
+				friends.AddContact(bobForAnn);
+				Harness.WaitFor(() => events.Count == 2);
+				Assert.Equal(new[] { "added Bob", "in Bob" }, events);
+				Assert.True(friends.IsContact(bobForAnn));
+
+				bool presenceChanged = false;
+				bobForAnn.PresenceChanged += delegate { presenceChanged = true; };
+				Assert.Equal("Bob", bobForAnn.GetPresenceForOwner().Owner.DisplayName);
+				ContactList work = CreateList(bob, "Work");
+				work.AddContact(bob.People.Cast<Person>().First(p => p.DisplayName == "Ann"));
+				Harness.WaitFor(() => presenceChanged);
+
+				bob.Stop();
+				Harness.WaitFor(() => events.Count == 3);
+				Assert.Equal("out Bob", events[2]);
+				Assert.Equal("Offline", bobForAnn.Status);
+				friends.RemoveContact(bobForAnn);
+				Harness.WaitFor(() => events.Count == 4);
+				Assert.Equal("removed Bob", events[3]);
+				Assert.False(friends.IsContact(bobForAnn));
+			}
+		}
+	}
+}
