@@ -106,11 +106,12 @@ namespace CommunityBar
 
 		#region BarModel.CbModel members
 		/// <summary>
-		/// Only rewrites the label from contactCount; it does not recount.
+		/// Recounts the offline contacts, then rewrites the label.
 		/// </summary>
 		private void contacts_Changed(object sender, PersonEventArgs e)
 		{
-			this.UpdateLabel();
+			this.contactCount = 0;
+			this.InitOfflineContactCount();
 		}
 		#endregion
 	}

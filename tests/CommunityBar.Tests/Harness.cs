@@ -50,9 +50,10 @@ namespace CommunityBar.Tests
 		}
 
 		/// <summary>
-		/// Answers the login dialog with OK after putting these values where it reads them from.
+		/// Answers the next login dialog with OK after putting these values where it reads them
+		/// from.
 		/// </summary>
-		public static DialogResult Prompt(MainModel model, string email, string name, string initials, string location, string port)
+		public static void AnswerLogin(string email, string name, string initials, string location, string port)
 		{
 			RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\VB and VBA Program Settings\\PritavikCommunityBar\\UserProperties");
 			key.SetValue("email", email);
@@ -75,7 +76,52 @@ namespace CommunityBar.Tests
 				}
 			};
 			click.Start();
+		}
+
+		public static DialogResult Prompt(MainModel model, string email, string name, string initials, string location, string port)
+		{
+			AnswerLogin(email, name, initials, location, port);
 			return model.PromptForLogin();
+		}
+
+		/// <summary>
+		/// Raises a control's protected event method, as a click or key press on it would.
+		/// </summary>
+		public static void Raise(Control control, string method, EventArgs e)
+		{
+			control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+		}
+
+		/// <summary>
+		/// The first control of type T below parent (depth first) that match accepts.
+		/// </summary>
+		public static T Find<T>(Control parent, Func<T, bool> match = null) where T : Control
+		{
+			foreach (Control c in parent.Controls)
+			{
+				T found = c is T && (match == null || match((T)c)) ? (T)c : Find<T>(c, match);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A control of type T in any open form, such as a tooltip the bar shows.
+		/// </summary>
+		public static T Shown<T>() where T : Control
+		{
+			foreach (Form form in Application.OpenForms)
+			{
+				T found = form as T ?? Find<T>(form);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>

@@ -22,19 +22,6 @@ namespace CommunityBar.Tests
 			return new Place[] { PlaceTests.Join(ann, lab), PlaceTests.Join(bob, lab) };
 		}
 
-		public static T Find<T>(Control parent, System.Func<T, bool> match = null) where T : Control
-		{
-			foreach (Control c in parent.Controls)
-			{
-				T found = c is T && (match == null || match((T)c)) ? (T)c : Find<T>(c, match);
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return null;
-		}
-
 		[Fact]
 		public void AChatMessageSentInOneProgramShowsInTheOther()
 		{
@@ -56,13 +43,13 @@ namespace CommunityBar.Tests
 				Control annView = annChat.GetTransientFocus(new System.Drawing.Size(150, 150));
 				h.Window.Controls.Add(annView);
 				h.Window.Show();
-				Find<RichTextBox>(annView, b => !b.ReadOnly).Text = "hello Bob";
-				Find<Button>(annView).PerformClick();
+				Harness.Find<RichTextBox>(annView, b => !b.ReadOnly).Text = "hello Bob";
+				Harness.Find<Button>(annView).PerformClick();
 
 				Harness.WaitFor(() => importance == 10);
-				Assert.Contains("hello Bob", Find<RichTextBox>(bobView).Text);
-				Assert.Equal(lab[1].Colour.NewColour, Find<Label>(bobTile).BackColor);
-				Assert.Equal(lab[0].Colour.BaseColour, Find<Label>(annChat.GetTile(50)).BackColor);
+				Assert.Contains("hello Bob", Harness.Find<RichTextBox>(bobView).Text);
+				Assert.Equal(lab[1].Colour.NewColour, Harness.Find<Label>(bobTile).BackColor);
+				Assert.Equal(lab[0].Colour.BaseColour, Harness.Find<Label>(annChat.GetTile(50)).BackColor);
 			}
 		}
 
