@@ -47,10 +47,10 @@ namespace BarInterface
 			// 
 			this.closeButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
 			this.closeButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-			this.closeButton.Font = new System.Drawing.Font("Tahoma", 6F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this.closeButton.Location = new System.Drawing.Point(135, 1);
+			this.closeButton.Font = new System.Drawing.Font("Tahoma", 5.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			this.closeButton.Location = new System.Drawing.Point(131, 1);
 			this.closeButton.Name = "closeButton";
-			this.closeButton.Size = new System.Drawing.Size(14, 14);
+			this.closeButton.Size = new System.Drawing.Size(18, 18);
 			this.closeButton.Text = "x";
 			this.closeButton.Click += new System.EventHandler(this.closeButton_Click);
 			// 

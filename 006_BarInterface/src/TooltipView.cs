@@ -67,7 +67,7 @@ namespace BarInterface
 			// titleLabel
 			// 
 			this.titleLabel.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.titleLabel.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			this.titleLabel.Font = new System.Drawing.Font("Tahoma", 6.75F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.titleLabel.Name = "titleLabel";
 			this.titleLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
@@ -77,7 +77,7 @@ namespace BarInterface
 			this.maxButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.maxButton.Font = new System.Drawing.Font("Tahoma", 6.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.maxButton.Name = "maxButton";
-			this.maxButton.Size = new System.Drawing.Size(32, 24);
+			this.maxButton.Size = new System.Drawing.Size(30, 24);
 			this.maxButton.Text = "Max";
 			this.maxButton.Click += new System.EventHandler(this.maxButton_Click);
 			// 
@@ -87,7 +87,7 @@ namespace BarInterface
 			this.lockButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.lockButton.Font = new System.Drawing.Font("Tahoma", 6.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.lockButton.Name = "lockButton";
-			this.lockButton.Size = new System.Drawing.Size(44, 24);
+			this.lockButton.Size = new System.Drawing.Size(40, 24);
 			this.lockButton.Text = "Lock";
 			this.lockButton.Click += new System.EventHandler(this.lockButton_Click);
 			// 
