@@ -41,6 +41,20 @@ namespace CommunityBar.Tests
 			}
 		}
 
+		[Fact]
+		public void TheBarOffersToConnectAgainWhenNoServerAnswers()
+		{
+			using (Harness h = new Harness())
+			{
+				h.Server.Stop();
+				Harness.AnswerLogin("ann@example.org", "Ann", "AN", "localhost", h.Server.Port.ToString());
+				CommunityBar bar = new CommunityBar();
+				bar.Show();
+				Harness.WaitFor(() => Harness.Find<Button>(bar, b => b.Text == "Disconnected. Connect?" && b.Enabled) != null);
+				bar.Close();
+			}
+		}
+
 		/// <summary>
 		/// A bar showing model's group for place, and the tile the group made for its only item.
 		/// </summary>

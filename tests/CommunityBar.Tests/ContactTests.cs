@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using CbModel;
 using Xunit;
 
@@ -29,6 +30,8 @@ namespace CommunityBar.Tests
 				ContactList friends = CreateList(ann, "Friends");
 				Assert.Equal("Friends", friends.Name);
 				Assert.Equal("Ann", friends.Presence.Owner.DisplayName);
+				ContactListGroup group = new ContactListGroup(ann, new ContactsSection(ann), friends);
+				Label offline = Harness.Find<Label>(Harness.Find<OfflineContactsItem>(group));
 
 				List<string> events = new List<string>();
 				friends.ContactAdded += delegate(object s, PersonEventArgs e) { events.Add("added " + e.Person); };
@@ -41,6 +44,7 @@ namespace CommunityBar.Tests
 				Harness.WaitFor(() => events.Count == 2);
 				Assert.Equal(new[] { "added Bob", "in Bob" }, events);
 				Assert.True(friends.IsContact(bobForAnn));
+				Assert.NotNull(Harness.Find<ContactItem>(group));
 
 				bool presenceChanged = false;
 				bobForAnn.PresenceChanged += delegate { presenceChanged = true; };
@@ -53,6 +57,8 @@ namespace CommunityBar.Tests
 				Harness.WaitFor(() => events.Count == 3);
 				Assert.Equal("out Bob", events[2]);
 				Assert.Equal("Offline", bobForAnn.Status);
+				Assert.Null(Harness.Find<ContactItem>(group));
+				Assert.Equal("1 Offline", offline.Text);
 				friends.RemoveContact(bobForAnn);
 				Harness.WaitFor(() => events.Count == 4);
 				Assert.Equal("removed Bob", events[3]);
