@@ -25,12 +25,19 @@ namespace CbModel
 		/// Starts the item's plug-in with the owner as current user; the owner is master of what they
 		/// posted.
 		/// </summary>
-		public Item(SharedDictionary sd, MainModel mainModel, string path)
+		public Item(SharedDictionary sd, MainModel mainModel, string path) : this(sd, mainModel, path, (Map)sd[path])
+		{
+		}
+
+		/// <summary>
+		/// Starts the item from map, its value as posted: a plug-in of another program may already
+		/// have rewritten the owner in the dictionary.
+		/// </summary>
+		internal Item(SharedDictionary sd, MainModel mainModel, string path, Map map)
 		{
 			this.sd = sd;
 			this.mainModel = mainModel;
 			this.path = path;
-			Map map = (Map)sd[path];
 			type = (string)map["type"];
 			master = (string)map["owner"] == mainModel.Owner.Key;
 			place = new Place(sd, mainModel, map["place"] as string ?? string.Empty);

@@ -258,7 +258,7 @@ namespace CbModel
 		{
 			if (e.Reason == SubscriptionNotification.Add)
 			{
-				Item item = new Item(sd, mainModel, e.Path);
+				Item item = new Item(sd, mainModel, e.Path, (Map)e.Value);
 				items.Add(item);
 				if (ItemAdded != null)
 				{

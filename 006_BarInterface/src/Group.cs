@@ -12,7 +12,6 @@ namespace BarInterface
 	{
 		private System.Windows.Forms.Label headerLabel;
 		private Section section;
-		private string title;
 
 		public Group()
 		{
@@ -62,12 +61,8 @@ namespace BarInterface
 		/// </summary>
 		public string Title
 		{
-			get { return title; }
-			set
-			{
-				title = value;
-				headerLabel.Text = value;
-			}
+			get { return headerLabel.Text; }
+			set { headerLabel.Text = value; }
 		}
 
 		/// <summary>

@@ -11,7 +11,6 @@ namespace BarInterface
 	public class Section : UserControl
 	{
 		private System.Windows.Forms.Label headerLabel;
-		private string title;
 
 		public Section()
 		{
@@ -54,12 +53,8 @@ namespace BarInterface
 		/// </summary>
 		public string Title
 		{
-			get { return title; }
-			set
-			{
-				title = value;
-				headerLabel.Text = value;
-			}
+			get { return headerLabel.Text; }
+			set { headerLabel.Text = value; }
 		}
 
 		/// <summary>

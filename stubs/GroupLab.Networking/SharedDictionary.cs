@@ -18,7 +18,7 @@ namespace GroupLab.Networking
 	/// write goes to the server; notifications of subscriptions arrive on the SynchronizingObject's
 	/// thread when one is set, else on one event thread, in the order the server sent them.
 	/// </summary>
-	public class SharedDictionary : IDisposable
+	public class SharedDictionary
 	{
 		/// <summary>
 		/// An ordered list of values, stored as one entry and appended to by setting "path#-0".
@@ -116,11 +116,6 @@ namespace GroupLab.Networking
 			{
 				s.Close();
 			}
-		}
-
-		public void Dispose()
-		{
-			Close();
 		}
 
 		/// <summary>
