@@ -23,7 +23,6 @@ namespace CbModel
 		private Owner owner;
 		private Hashtable people;
 		private Hashtable itemTypes;
-		private bool started;
 		private bool contactsMode, logSD, eventQuestions;
 		private string email, displayName, initials, serverName;
 
@@ -151,8 +150,9 @@ namespace CbModel
 		}
 
 		/// <summary>
-		/// Connects to the server and activates the owner; Started follows once the owner is
-		/// active, Stopped when no server answers.
+		/// Connects to the server and activates the owner; Started comes before the owner
+		/// activates, so that the owner's place and contact list events find their listeners,
+		/// and Stopped when no server answers.
 		/// </summary>
 		public void Start()
 		{
@@ -170,12 +170,16 @@ namespace CbModel
 				OnStopped(EventArgs.Empty);
 				return;
 			}
-			started = false;
 			people = new Hashtable();
 			owner = new Owner(sd, this, email, displayName);
 			owner.Initials = initials;
 			people[owner.Key] = owner;
-			owner.Activated += new PersonEventHandler(owner_Activated);
+			if (Started != null)
+			{
+				Started(this, EventArgs.Empty);
+			}
+			Subscribe(sd, "/people/?", new SubscriptionEventHandler(people_Notified), null);
+			Subscribe(sd, "/places/?", new SubscriptionEventHandler(places_Notified), null);
 			owner.Activate();
 		}
 
@@ -268,21 +272,6 @@ namespace CbModel
 			}
 			subscription.EndInit();
 			return subscription;
-		}
-
-		private void owner_Activated(object sender, PersonEventArgs e)
-		{
-			// The owner may report active more than once; the model starts once.
-			if (!started)
-			{
-				started = true;
-				Subscribe(sd, "/people/?", new SubscriptionEventHandler(people_Notified), null);
-				Subscribe(sd, "/places/?", new SubscriptionEventHandler(places_Notified), null);
-				if (Started != null)
-				{
-					Started(this, EventArgs.Empty);
-				}
-			}
 		}
 
 		private void people_Notified(object sender, SubscriptionEventArgs e)

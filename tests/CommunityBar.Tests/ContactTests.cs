@@ -65,5 +65,25 @@ namespace CommunityBar.Tests
 				Assert.False(friends.IsContact(bobForAnn));
 			}
 		}
+
+		[Fact]
+		public void JoinedPlacesAndContactListsShowAgainAtTheNextLogin()
+		{
+			using (Harness h = new Harness())
+			{
+				MainModel ann = h.Login("ann@example.org", "Ann", "contactsMode");
+				CreateList(ann, "Friends");
+				PlaceTests.Join(ann, PlaceTests.Create(ann, ann, "Library"));
+				ann.Stop();
+
+				MainModel again = h.NewModel("contactsMode");
+				PlacesSection places = new PlacesSection(again);
+				ContactsSection contacts = new ContactsSection(again);
+				Harness.Prompt(again, "ann@example.org", "Ann", "AN", "localhost", h.Server.Port.ToString());
+				again.Start();
+				Harness.WaitFor(() => Harness.Find<PlaceGroup>(places) != null && Harness.Find<ContactListGroup>(contacts) != null);
+				Assert.Equal("Library", Harness.Find<PlaceGroup>(places).Place.Name);
+			}
+		}
 	}
 }

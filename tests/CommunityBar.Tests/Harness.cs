@@ -125,13 +125,13 @@ namespace CommunityBar.Tests
 		}
 
 		/// <summary>
-		/// A model logged in as email and started.
+		/// A model logged in as email, started, and with its owner active.
 		/// </summary>
 		public MainModel Login(string email, string name, params string[] switches)
 		{
 			MainModel model = NewModel(switches);
 			bool started = false;
-			model.Started += delegate { started = true; };
+			model.Started += delegate { model.Owner.Activated += delegate { started = true; }; };
 			Prompt(model, email, name, name, "localhost", Server.Port.ToString());
 			model.Start();
 			WaitFor(() => started);
