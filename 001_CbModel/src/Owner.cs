@@ -120,10 +120,18 @@ namespace CbModel
 		public override void DeActivate()
 		{
 			base.DeActivate();
-			// Only the membership subscription is disabled here. The invitation, contact-list and
-			// default-presence subscriptions stay enabled.
+			// Every subscription Activate made is disabled, so a later Activate starts them anew.
 			subscriptionChangeActive = false;
 			subscriptionChange.Enabled = false;
+			invitationChangeActive = false;
+			invitationChange.Enabled = false;
+			if(mainModel.ContactsMode)
+			{
+				contactListChangeActive = false;
+				contactListChange.Enabled = false;
+				defaultPresenceActive = false;
+				defaultPresence.Enabled = false;
+			}
 		}
 
 		public void SubscribePlace(Place place)
@@ -285,7 +293,11 @@ namespace CbModel
         {
             // Until activation, the invitations entry holds the invitation path as a string. Here
             // it is replaced by an Item built from that path, so Invitation() returns null until
-            // the place has activated.
+            // the place has activated. An invitation deleted in the meantime is gone.
+            if (!(invitations[e.Place.Key] is string))
+            {
+                return;
+            }
             Item invitationItem = new Item(sd, mainModel, invitations[e.Place.Key] as string);
             invitations[e.Place.Key] = invitationItem;
             OnInvitedPlace(e);
@@ -322,7 +334,8 @@ namespace CbModel
 
 		private void contactListChange_Notified(object sender, SubscriptionEventArgs e)
 		{
-			if (SubscriptionNotification.New == e.Reason)
+			// A list already known, seen again when the owner is activated anew, is kept.
+			if (SubscriptionNotification.New == e.Reason && !contactLists.Contains(e.Path))
 			{
 				ContactList contacts = new ContactList(sd, mainModel, this, e.Path);
 				// Contact lists are keyed by their full presence path, so the Deleted branch must
@@ -402,10 +415,10 @@ namespace CbModel
 				string placeKey = e.Path.Substring(0, index);
 				Place place = new Place(sd, mainModel, placeKey);
 
-				if (SubscriptionNotification.New == e.Reason)
+				// A place already invited, for example by a second invitation entry for this owner,
+				// is not added again.
+				if (SubscriptionNotification.New == e.Reason && !invitations.Contains(place.Key))
 				{
-					// Hashtable.Add throws if the place key is already present, for example when
-					// two invitation entries for this owner exist under one place.
 					invitations.Add(place.Key, e.Path);
 					place.Activated += new PlaceEventHandler(invitedPlace_Activated);
 					place.Activate();

@@ -75,6 +75,9 @@ namespace CbModel
 				cameraCheckBox.Checked=x=="true";
 			}
 			
+			x=(string)rkey.GetValue("largeVideo");
+			largeVideoCheckBox.Checked=x=="true";
+			
 			x=(string)rkey.GetValue("serverLocation");
 			if(x==null){
 				locationText.Text="community.server.example";
@@ -116,6 +119,7 @@ namespace CbModel
 				{
 					components.Dispose();
 				}
+				rkey.Close();
 			}
 			base.Dispose( disposing );
 		}
@@ -371,7 +375,6 @@ namespace CbModel
 			}else{
 				rkey.SetValue("cameraAvailable","false");
 			}
-			// Stored as well, though the constructor never reads it back.
 			if(largeVideoCheckBox.Checked){
 				rkey.SetValue("largeVideo","true");
 			}else{

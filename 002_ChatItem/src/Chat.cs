@@ -171,6 +171,7 @@ namespace ChatItem
 			// A new delegate for the same method and target removes the existing handler, because
 			// delegates compare equal by method and target.
 			typingTmr.Tick -= new System.EventHandler(typingTmr_Tick);
+			typingTmr.Dispose();
 			msgSub.Notified -= new SubscriptionEventHandler(msgSub_Notified);
 			typingSub.Notified -= new SubscriptionEventHandler(typingSub_Notified);
 			// Marks this user as not typing, so others do not see a stale "yes" after the item
@@ -183,9 +184,9 @@ namespace ChatItem
 			}
 			if (transients != null)
 			{
-				// transients is set to null here. After that, a message notification or
-				// GetTransientFocus would hit a null list.
-				transients = null;
+				// The list is emptied, not dropped, so a transient disposed after this, or one
+				// GetTransientFocus makes, still finds it.
+				transients.Clear();
 			}
 		}
 
@@ -260,7 +261,9 @@ namespace ChatItem
                     SharedDictionary.Vector messages = e.Value as SharedDictionary.Vector;
 					this.numMessages = messages.Count;
 					tile.InitMessages();
-					// This reads the last message. An empty vector would give index -1 here.
+					// An empty vector has no last message to show.
+					if (numMessages == 0)
+						return;
 					Map m = messages[numMessages-1] as Map;
 					// update transients with last message
 					foreach (Transient t in transients)

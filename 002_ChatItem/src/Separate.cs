@@ -103,9 +103,10 @@ namespace ChatItem
                 newSub.EndInit();
                 onlineSubs.Add(newSub);
 
-                // These nodes are not added to personKeyToNode. Later online or leave
-                // notifications only affect people who are recorded in that table.
+                // Each node is recorded in personKeyToNode, so later online or leave
+                // notifications can find it.
                 TreeNode newPerson = new TreeNode(this.sd[entry.Value as string] as string);
+                personKeyToNode[entry.Value as string] = newPerson;
                 // A member counts as online when the "/online" path exists, whatever its value is.
                 if (this.sd.Contains((entry.Value as string) + "/online"))
                 {
@@ -405,11 +406,19 @@ namespace ChatItem
             else if (e.Reason == SubscriptionNotification.Add)
             {
                 string newPerson = e.Value as string;
-                // New members are only placed in a list when a node for them already exists in the
-                // table.
+                // Members already listed, such as those the constructor found, are skipped.
                 TreeNode node = personKeyToNode[newPerson] as TreeNode;
-                if (node != null)
+                if (node == null)
                 {
+                    node = new TreeNode(this.sd[newPerson] as string);
+                    Subscription newSub = new Subscription();
+                    newSub.BeginInit();
+                    newSub.Dictionary = this.sd;
+                    newSub.Pattern = newPerson + "/online";
+                    newSub.Notified += new SubscriptionEventHandler(onlineSub_Notified);
+                    newSub.EndInit();
+                    onlineSubs.Add(newSub);
+
                     if (this.sd.Contains(newPerson + "/online"))
                         onlineNode.Nodes.Add(node);
                     else
@@ -427,9 +436,9 @@ namespace ChatItem
 		/// <param name="e">Information about the event.</param>
         private void onlineSub_Notified(object sender, SubscriptionEventArgs e)
         {
-            // Removes the trailing "/online", which is 8 characters. For example, "p/online" gives
+            // Removes the trailing "/online", which is 7 characters. For example, "p/online" gives
             // "p", the person key used in the table.
-            string identifier = e.Path.Substring(0, e.Path.Length - 8);
+            string identifier = e.Path.Substring(0, e.Path.Length - 7);
             if (personKeyToNode.Contains(identifier))
             {
                 TreeNode node = personKeyToNode[identifier] as TreeNode;

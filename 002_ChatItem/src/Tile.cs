@@ -201,7 +201,7 @@ namespace ChatItem
 
 					    // The layout height is 15 above the label so overflowing text can measure
 					    // taller than it. The last text that fitted is kept.
-					    SizeF textSize = e.Graphics.MeasureString(adjusted, this.messageLbl.Font, new SizeF(this.messageLbl.Size.Width, (this.messageLbl.Height + 15)), new StringFormat());
+					    SizeF textSize = e.Graphics.MeasureString(adjusted, this.messageLbl.Font, new SizeF(this.messageLbl.Size.Width, (this.messageLbl.Height + 15)));
 					    if(textSize.Height < this.messageLbl.Height)
 						    displayText = adjusted.Trim();
 					    else

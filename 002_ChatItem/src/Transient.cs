@@ -32,6 +32,9 @@ namespace ChatItem
 		string key;
 		string currentUserKey;
 		Chat chat;
+		// One bold and one regular font serve every message, and are disposed with the view.
+		Font senderFont = new Font("Tahoma", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((System.Byte)(0)));
+		Font messageFont = new Font("Tahoma", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(0)));
 
 		public Transient(SharedDictionary sd, Chat chat, string key, string currentUserKey)
 		{
@@ -91,6 +94,8 @@ namespace ChatItem
 				{
 					components.Dispose();
 				}
+				senderFont.Dispose();
+				messageFont.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -178,12 +183,11 @@ namespace ChatItem
 			if(this.messagesBox.Text.Length > 0)
 				this.messagesBox.AppendText("\n");
 
-			Font newFont = new Font("Tahoma", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((System.Byte)(0)));
 			// SelectionFont applies to the text appended next, so the sender is bold and the
 			// message regular.
-			this.messagesBox.SelectionFont = newFont;
+			this.messagesBox.SelectionFont = senderFont;
 			this.messagesBox.AppendText(message["sender"] + " : ");
-			this.messagesBox.SelectionFont = new Font("Tahoma", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(0)));
+			this.messagesBox.SelectionFont = messageFont;
 			this.messagesBox.AppendText(message["message"] as string);
 
 			FocusSwitch();

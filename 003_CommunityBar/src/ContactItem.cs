@@ -40,6 +40,7 @@ namespace CommunityBar
 					components.Dispose();
 				}
 			}
+			this.contact.PresenceChanged -= new PersonEventHandler(this.contact_PresenceChanged);
 			base.Dispose( disposing );
 		}
 
@@ -66,13 +67,14 @@ namespace CommunityBar
 		#endregion
 
 		/// <summary>
-		/// The presence item is fetched again and the view reset so GetView builds its tile from
-		/// the new one.
+		/// The presence item is fetched again, the view reset so GetView builds its tile from the
+		/// new one, and the tooltip built anew for it.
 		/// </summary>
 		private void contact_PresenceChanged(object sender, PersonEventArgs e)
 		{
 			this.presence = this.contact.GetPresenceForOwner();
 			this.ResetView();
+			this.tooltip = new ItemTooltipView(this, this.presence);
 		}
 	}
 }

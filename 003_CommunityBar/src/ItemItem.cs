@@ -146,8 +146,8 @@ namespace CommunityBar
 
 		/// <summary>
 		/// UserFocus scales by new/old place focus. Deltas add up in pendingPlaceFocusChange; once
-		/// its size passes 1, UserFocus moves by the truncated delta and the whole part leaves
-		/// pending. E.g. 50 with focus 100 to 103: delta 1.5, UserFocus 51, pending 0.5.
+		/// its size passes 1, UserFocus moves by the whole part of pending, which then leaves it.
+		/// E.g. 50 with focus 100 to 103: delta 1.5, UserFocus 51, pending 0.5.
 		/// </summary>
 		private void Place_FocusChanged(object sender, EventArgs e)
 		{
@@ -157,7 +157,7 @@ namespace CommunityBar
 			this.pendingPlaceFocusChange += delta;
 			if(Math.Abs(this.pendingPlaceFocusChange) > 1)
 			{
-				this.UserFocus += (int)delta;
+				this.UserFocus += (int)this.pendingPlaceFocusChange;
 				this.pendingPlaceFocusChange -= (int)this.pendingPlaceFocusChange;
 			}
 			this.oldPlaceFocus = this.placeGroup.Place.Focus;

@@ -61,7 +61,7 @@ namespace CommunityBar
         #region Properties
 
         public override int MaxHeight { get { return 15;} }
-        public override int MinHeight { get { return MaxHeight+5;} }
+        public override int MinHeight { get { return MaxHeight-5;} }
         #endregion
 
 		private void InitOfflineContactCount()

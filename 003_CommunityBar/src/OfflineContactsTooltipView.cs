@@ -39,6 +39,11 @@ namespace CommunityBar
 					components.Dispose();
 				}
 			}
+			// The list outlives this view, so its handlers are detached here.
+			this.contactList.ContactLoggedIn -= new PersonEventHandler(this.contactList_ContactLoggedIn);
+			this.contactList.ContactLoggedOut -= new PersonEventHandler(this.contactList_ContactLoggedOut);
+			this.contactList.ContactAdded -= new PersonEventHandler(contactList_ContactAdded);
+			this.contactList.ContactRemoved -= new PersonEventHandler(contactList_ContactRemoved);
 			base.Dispose( disposing );
 		}
 
@@ -84,7 +89,10 @@ namespace CommunityBar
 		{
 			foreach(Person p in this.contactList.Contacts)
 			{
-				this.contactsListBox.Items.Add(p);
+				if(p.Status == "Offline")
+				{
+					this.contactsListBox.Items.Add(p);
+				}
 			}
 		}
 

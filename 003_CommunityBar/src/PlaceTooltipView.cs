@@ -315,12 +315,14 @@ namespace CommunityBar
             int viewIndex = (int)itemsToViewIndex[e.Item];
 			Control c = itemViews[viewIndex] as Control;
 			viewPanel.Controls.Remove(c);
+			c.Dispose();
 
 			// The slot is set to null instead of being removed so that the indices stored in
 			// itemsToViewIndex for later items stay valid. FindViewSlot reuses this slot for the
 			// next item.
 			itemViews[viewIndex] = null;
             this.itemsToViewIndex.Remove(e.Item);
+			viewCount--;
         }
 
         private void AddItem(Item item)
@@ -353,9 +355,9 @@ namespace CommunityBar
 				// Menu is same size as a grid square so put in far corner easy...
 				menuPanel.Location = new Point(viewPanel.Width - ITEM_SIDE, 0);
 
-				// If there is already an item in the view panel 
-				// then move that
-				if(viewCount == 1)
+				// If there is already an item in slot 0 of the view
+				// panel then move that
+				if(viewCount == 1 && itemViews[0] != null)
 				{
 					(itemViews[0] as Control).Location = new Point(viewPanel.Width - ITEM_SIDE * 3, 0);
 				}

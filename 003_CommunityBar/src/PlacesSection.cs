@@ -104,8 +104,9 @@ namespace CommunityBar
 				else
 				{
 					placeGroup = (PlaceGroup)invitationPlacestoGroups[e.Place];
-					// The group stays in the invitation map too; Owner_UninvitedPlace relies on
-					// that to remove it if an uninvite follows.
+					// The group moves to the joined map, so a later uninvite or new invitation
+					// leaves it alone.
+					invitationPlacestoGroups.Remove(e.Place);
 					placesToGroups.Add(e.Place, placeGroup);
 					placeGroup.RemoveInvitation();
 				}

@@ -133,6 +133,58 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void APlaceViewShowsAnItemAddedAfterItsOnlyItemWasRemoved()
+		{
+			using (Harness h = new Harness())
+			{
+				MainModel ann = h.Login("ann@example.org", "Ann");
+				Place lab = PlaceTests.Join(ann, PlaceTests.Create(ann, ann, "Lab"));
+				PlaceGroup group;
+				Tile(ann, lab, out group);
+				PlaceTooltipView view = (PlaceTooltipView)group.GetTooltipView();
+				lab.Items.Cast<Item>().Single().Delete();
+				Harness.WaitFor(() => lab.Items.Count == 0);
+
+				lab.CreateItem("Chat");
+				Harness.WaitFor(() => Harness.Find<ChatItem.Transient>(view) != null);
+				Assert.Equal(450, view.Width);
+
+				// The first of two items goes, and a new one takes its place beside the second.
+				lab.CreateItem("Presence");
+				Harness.WaitFor(() => Harness.Find<Label>(view, l => l.Text == "Ann\nOnline") != null);
+				lab.Items.Cast<Item>().Single(i => i.Type == "Chat").Delete();
+				Harness.WaitFor(() => Harness.Find<ChatItem.Transient>(view) == null);
+				lab.CreateItem("Chat");
+				Harness.WaitFor(() => Harness.Find<ChatItem.Transient>(view) != null);
+				group.FindForm().Close();
+			}
+		}
+
+		[Fact]
+		public void AJoinedInvitationStaysOnTheBarWhenTheInvitationGoes()
+		{
+			using (Harness h = new Harness())
+			{
+				MainModel ann = h.Login("ann@example.org", "Ann");
+				MainModel bob = h.NewModel();
+				PlacesSection places = new PlacesSection(bob);
+				Harness.Prompt(bob, "bob@example.org", "Bob", "BO", "localhost", h.Server.Port.ToString());
+				bob.Start();
+				Place lab = PlaceTests.Join(ann, PlaceTests.Create(ann, ann, "Lab"));
+				bool uninvited = false;
+				bob.Owner.UninvitedPlace += delegate { uninvited = true; };
+				SharedDictionary sd = h.Observe();
+				sd[lab.Key + "/invited/1"] = PlaceTests.Invitation(bob, ann, lab);
+				Harness.WaitFor(() => Harness.Find<PlaceGroup>(places) != null);
+
+				PlaceTests.Join(bob, lab);
+				sd.Remove(lab.Key + "/invited/1");
+				Harness.WaitFor(() => uninvited);
+				Assert.Equal("Lab", Harness.Find<PlaceGroup>(places).Place.Name);
+			}
+		}
+
+		[Fact]
 		public void ATileGrowsWithChatImportanceAndScalesWithThePlaceFocus()
 		{
 			using (Harness h = new Harness())
@@ -149,6 +201,11 @@ namespace CommunityBar.Tests
 				Assert.Equal(50, tile.UserFocus);
 				annLab.Focus = 50;
 				Assert.Equal(25, tile.UserFocus);
+				// Three steps of about half a pixel each add up to one.
+				annLab.Focus = 51;
+				annLab.Focus = 52;
+				annLab.Focus = 53;
+				Assert.Equal(26, tile.UserFocus);
 
 				tile.UserFocus = 95;
 				Control send = bobLab.Items.Cast<Item>().Single(i => i.Type == "Chat").GetTransientFocus(new System.Drawing.Size(150, 150));

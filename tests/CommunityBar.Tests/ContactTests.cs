@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using CbModel;
+using GroupLab.Networking;
 using Xunit;
 
 namespace CommunityBar.Tests
@@ -45,6 +46,9 @@ namespace CommunityBar.Tests
 				Assert.Equal(new[] { "added Bob", "in Bob" }, events);
 				Assert.True(friends.IsContact(bobForAnn));
 				Assert.NotNull(Harness.Find<ContactItem>(group));
+				OfflineContactsTooltipView closed = new OfflineContactsTooltipView(friends);
+				Assert.Equal(0, closed.OfflineCount);
+				closed.Dispose();
 
 				bool presenceChanged = false;
 				bobForAnn.PresenceChanged += delegate { presenceChanged = true; };
@@ -59,10 +63,36 @@ namespace CommunityBar.Tests
 				Assert.Equal("Offline", bobForAnn.Status);
 				Assert.Null(Harness.Find<ContactItem>(group));
 				Assert.Equal("1 Offline", offline.Text);
+				Assert.Equal(0, closed.OfflineCount);
 				friends.RemoveContact(bobForAnn);
 				Harness.WaitFor(() => events.Count == 4);
 				Assert.Equal("removed Bob", events[3]);
 				Assert.False(friends.IsContact(bobForAnn));
+			}
+		}
+
+		[Fact]
+		public void AnOwnerActivatedAgainHearsEachInvitationOnce()
+		{
+			using (Harness h = new Harness())
+			{
+				MainModel ann = h.Login("ann@example.org", "Ann", "contactsMode");
+				Place lab = PlaceTests.Create(ann, ann, "Lab");
+				bool active = false;
+				ann.Owner.Activated += delegate { active = true; };
+				ann.Owner.DeActivate();
+				ann.Owner.Activate();
+				Harness.WaitFor(() => active);
+
+				int uninvited = 0;
+				ann.Owner.UninvitedPlace += delegate { uninvited++; };
+				SharedDictionary sd = h.Observe();
+				sd[lab.Key + "/invited/1"] = PlaceTests.Invitation(ann, ann, lab);
+				Harness.WaitFor(() => ann.Owner.IsInvited(lab));
+				sd.Remove(lab.Key + "/invited/1");
+				Harness.WaitFor(() => uninvited > 0);
+				Harness.Settle();
+				Assert.Equal(1, uninvited);
 			}
 		}
 

@@ -50,6 +50,37 @@ namespace CommunityBar.Tests
 				Assert.Contains("hello Bob", Harness.Find<RichTextBox>(bobView).Text);
 				Assert.Equal(lab[1].Colour.NewColour, Harness.Find<Label>(bobTile).BackColor);
 				Assert.Equal(lab[0].Colour.BaseColour, Harness.Find<Label>(annChat.GetTile(50)).BackColor);
+
+				// The chat is stopped, as when it is removed, while its view is still open.
+				bobChat.StopItem();
+				bobView.Dispose();
+				bobChat.GetTransientFocus(new System.Drawing.Size(150, 150)).Dispose();
+			}
+		}
+
+		[Fact]
+		public void TheChatWindowListsMembersAsTheyJoinAndGoOffline()
+		{
+			using (Harness h = new Harness())
+			{
+				MainModel ann, bob;
+				Place[] lab = JoinedPlace(h, out ann, out bob);
+				lab[0].CreateItem("Chat");
+				Harness.WaitFor(() => lab[0].Items.Count == 1);
+				lab[0].Items.Cast<Item>().Single().SeparateItem();
+				TreeView people = Harness.Find<TreeView>(Harness.Shown<Separate>());
+				TreeNode online = people.Nodes[0].Nodes[0], offline = people.Nodes[0].Nodes[1];
+				System.Func<TreeNode, string> names = n => string.Join(",", n.Nodes.Cast<TreeNode>().Select(p => p.Text).OrderBy(t => t));
+				Assert.Equal("Ann,Bob", names(online));
+
+				MainModel cat = h.Login("cat@example.org", "Cat");
+				PlaceTests.Join(cat, lab[0]);
+				Harness.WaitFor(() => names(online) == "Ann,Bob,Cat");
+				bob.Stop();
+				cat.Stop();
+				Harness.WaitFor(() => names(offline) == "Bob,Cat");
+				Assert.Equal("Ann", names(online));
+				Harness.Shown<Separate>().Close();
 			}
 		}
 

@@ -37,6 +37,19 @@ namespace CommunityBar.Tests
 			return added;
 		}
 
+		/// <summary>
+		/// An invitation of invitee into place, posted by owner.
+		/// </summary>
+		public static Map Invitation(MainModel invitee, MainModel owner, Place place)
+		{
+			Map invitation = new Map();
+			invitation["invitee"] = invitee.Owner.Key;
+			invitation["type"] = "Presence";
+			invitation["owner"] = owner.Owner.Key;
+			invitation["place"] = place.Key;
+			return invitation;
+		}
+
 		[Fact]
 		public void LogInShowsTheOwnerOnlineUntilTheModelStops()
 		{
@@ -158,13 +171,8 @@ namespace CommunityBar.Tests
 				bob.Owner.InvitedPlace += delegate(object s, PlaceEventArgs e) { invited = e.Place; };
 				bob.Owner.UninvitedPlace += delegate { uninvited = true; };
 
-				Map invitation = new Map();
-				invitation["invitee"] = bob.Owner.Key;
-				invitation["type"] = "Presence";
-				invitation["owner"] = ann.Owner.Key;
-				invitation["place"] = lab.Key;
 				SharedDictionary sd = h.Observe();
-				sd[lab.Key + "/invited/1"] = invitation;
+				sd[lab.Key + "/invited/1"] = Invitation(bob, ann, lab);
 				Harness.WaitFor(() => invited != null);
 				Assert.True(bob.Owner.IsInvited(lab));
 				Assert.Equal("Ann", bob.Owner.Invitation(lab).Owner.DisplayName);
