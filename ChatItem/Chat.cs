@@ -20,7 +20,7 @@ namespace ChatItem
         /// </summary>
         private SharedDictionary sd;
         private string key;
-		private string currrentUser;
+		private string currentUser;
         private Subscription msgSub; // the subscription that observes the messages vector
         private Subscription typingSub; // the subscription that observes the typing sub-dictionary
         private string typingPath; // path of the typing sub-dictionary
@@ -121,7 +121,7 @@ namespace ChatItem
         {
             this.sd = sd;
             this.key = path;
-			this.currrentUser = currentUserKey;
+			this.currentUser = currentUserKey;
 			// make the tile now
 			tile = new Tile(this);
 			// owner of item is place of item
@@ -287,9 +287,9 @@ namespace ChatItem
 				string username = null;
 				// The user key's value is the display name. When the key is missing or the value
 				// is not a string, the result is an empty string rather than null.
-				if (sd != null && sd.Contains(this.currrentUser))
+				if (sd != null && sd.Contains(this.currentUser))
 				{
-					username = this.sd[this.currrentUser] as string;
+					username = this.sd[this.currentUser] as string;
 				}
 				if (username == null)
 				{
@@ -307,7 +307,7 @@ namespace ChatItem
         {
             if (separate == null) // create chat window if not there
             {
-                separate = new Separate(sd, this, key, currrentUser);
+                separate = new Separate(sd, this, key, currentUser);
                 // Only one chat window exists at a time. Disposal clears the reference so the next
                 // call builds a new window.
                 separate.Disposed += separate_Disposed;
@@ -327,7 +327,7 @@ namespace ChatItem
             tile.LookedAt();
             // Each call makes a new transient. It stays in transients until it is disposed, so it
             // keeps getting message updates.
-            Transient t = new Transient(sd, this, key, currrentUser);
+            Transient t = new Transient(sd, this, key, currentUser);
             t.Disposed += t_Disposed;
             transients.Add(t);
             t.FocusSwitch();
@@ -342,9 +342,6 @@ namespace ChatItem
         private void t_Disposed(object sender, System.EventArgs e)
         {
             transients.Remove(sender);
-            // Clears only the local parameter. The list removal above is what releases the
-            // transient.
-            sender = null;
         }
 
 		/// <summary>
@@ -359,7 +356,7 @@ namespace ChatItem
             Map closeData = new Map();
             closeData["itemId"] = this.key;
             closeData["itemType"] = "Chat";
-            closeData["personid"] = this.currrentUser;
+            closeData["personid"] = this.currentUser;
             closeData["person"] = CurrentUserName;
             // remove entry in the location dictionary to say this chat is no longer in an 
             // external window

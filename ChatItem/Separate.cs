@@ -16,7 +16,7 @@ namespace ChatItem
         private System.Windows.Forms.Panel sendPanel;
         private System.Windows.Forms.RichTextBox sendMsgBox;
         private System.Windows.Forms.Button sendBtn;
-        private System.Windows.Forms.Panel panel1;
+        private System.Windows.Forms.Panel sendBtnPanel;
         private System.Windows.Forms.RichTextBox messagesBox;
         private System.Windows.Forms.TreeView peopleList;
         private TreeNode peopleNode, onlineNode, offlineNode;
@@ -50,7 +50,7 @@ namespace ChatItem
 			this.peopleList.BackColor = chat.Colour.BaseColour;
 			this.sendBtn.ForeColor = chat.Colour.BaseColour;
 			this.sendBtn.BackColor = chat.Colour.DarkColour;
-			this.panel1.BackColor = chat.Colour.BaseColour;
+			this.sendBtnPanel.BackColor = chat.Colour.BaseColour;
 			this.typingLbl.BackColor = chat.Colour.BaseColour;
 
 			if (this.sd.Contains(this.key + "/messages"))
@@ -163,14 +163,14 @@ namespace ChatItem
 		{
             this.sendPanel = new System.Windows.Forms.Panel();
             this.sendMsgBox = new System.Windows.Forms.RichTextBox();
-            this.panel1 = new System.Windows.Forms.Panel();
+            this.sendBtnPanel = new System.Windows.Forms.Panel();
             this.sendBtn = new System.Windows.Forms.Button();
             this.peopleList = new System.Windows.Forms.TreeView();
             this.messagesBox = new System.Windows.Forms.RichTextBox();
 			this.infoPanel = new System.Windows.Forms.Panel();
 			this.typingLbl = new System.Windows.Forms.Label();
 			this.sendPanel.SuspendLayout();
-			this.panel1.SuspendLayout();
+			this.sendBtnPanel.SuspendLayout();
 			this.infoPanel.SuspendLayout();
 			this.SuspendLayout();
 			// 
@@ -179,7 +179,7 @@ namespace ChatItem
 			this.sendPanel.BackColor = System.Drawing.Color.White;
 			this.sendPanel.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
 			this.sendPanel.Controls.Add(this.sendMsgBox);
-			this.sendPanel.Controls.Add(this.panel1);
+			this.sendPanel.Controls.Add(this.sendBtnPanel);
 			this.sendPanel.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.sendPanel.Location = new System.Drawing.Point(0, 485);
 			this.sendPanel.Name = "sendPanel";
@@ -197,15 +197,15 @@ namespace ChatItem
 			this.sendMsgBox.Text = "";
 			this.sendMsgBox.KeyUp += new System.Windows.Forms.KeyEventHandler(this.sendMsgBox_KeyUp);
 			// 
-			// panel1
+			// sendBtnPanel
 			// 
-			this.panel1.BackColor = System.Drawing.Color.PowderBlue;
-			this.panel1.Controls.Add(this.sendBtn);
-			this.panel1.Dock = System.Windows.Forms.DockStyle.Right;
-			this.panel1.Location = new System.Drawing.Point(340, 0);
-			this.panel1.Name = "panel1";
-			this.panel1.Size = new System.Drawing.Size(148, 84);
-			this.panel1.TabIndex = 2;
+			this.sendBtnPanel.BackColor = System.Drawing.Color.PowderBlue;
+			this.sendBtnPanel.Controls.Add(this.sendBtn);
+			this.sendBtnPanel.Dock = System.Windows.Forms.DockStyle.Right;
+			this.sendBtnPanel.Location = new System.Drawing.Point(340, 0);
+			this.sendBtnPanel.Name = "sendBtnPanel";
+			this.sendBtnPanel.Size = new System.Drawing.Size(148, 84);
+			this.sendBtnPanel.TabIndex = 2;
 			// 
 			// sendBtn
 			// 
@@ -282,7 +282,7 @@ namespace ChatItem
 			this.Text = "Place Chat";
 			this.Activated += new System.EventHandler(this.Separate_Activated);
 			this.sendPanel.ResumeLayout(false);
-			this.panel1.ResumeLayout(false);
+			this.sendBtnPanel.ResumeLayout(false);
 			this.infoPanel.ResumeLayout(false);
 			this.ResumeLayout(false);
 

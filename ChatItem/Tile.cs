@@ -163,7 +163,7 @@ namespace ChatItem
 		/// </summary>
 		private void Tile_Paint(object sender, System.Windows.Forms.PaintEventArgs e) 
 		{
-			bool senderChanged = false;
+			bool overflowed = false;
 
 			if(messages.Count>0){
 			    Map recentMessage = messages[0] as Map;
@@ -183,7 +183,7 @@ namespace ChatItem
 			    for(int i = 1; i < messages.Count; i++)
 			    {
 				    Map m = messages[i] as Map;
-				    if(!senderChanged)
+				    if(!overflowed)
 				    {
 					    if(adjusted != "")
 						    adjusted = adjusted.Insert(0, "\n");
@@ -209,7 +209,7 @@ namespace ChatItem
 						    // we've now got so much text that it takes up more space
 						    // than is available in the label
 						    // stop building the text string, use what we've got
-						    senderChanged = true;
+						    overflowed = true;
 						    break;
 					    }
 				    }

@@ -263,10 +263,10 @@ namespace ChatItem
 				sInfo.WindowStyle = ProcessWindowStyle.Normal;
 				Process.Start(sInfo);
 			}
-			catch(Exception etr) 
+			catch(Exception ex) 
 			{
 				// Couldn't open the link. Show a message box with an error.
-				string warning = "There was a problem loading your web page:\n" + etr.Message;
+				string warning = "There was a problem loading your web page:\n" + ex.Message;
 				MessageBox.Show(warning, "Error loading web page", MessageBoxButtons.OK);
 			}
 		}
