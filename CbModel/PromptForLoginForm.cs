@@ -52,56 +52,56 @@ namespace CbModel
 			rkey=Registry.CurrentUser;
 			rkey=rkey.CreateSubKey(registryRoot) ;
 			
-			string x=(string)rkey.GetValue("email");
-			if(x==null){
+			string stored=(string)rkey.GetValue("email");
+			if(stored==null){
 				emailText.Text="guest@anonymous.com";
 			}else{
-				emailText.Text=x;
+				emailText.Text=stored;
 			}
 			
-			x=(string)rkey.GetValue("displayName");
-			if(x==null){
+			stored=(string)rkey.GetValue("displayName");
+			if(stored==null){
 				nameText.Text="anonymous";
 			}else{
-				nameText.Text=x;
+				nameText.Text=stored;
 			}
 			
 			// The flag is stored as the strings "true" or "false"; any other stored text leaves
 			// the box unchecked.
-			x=(string)rkey.GetValue("cameraAvailable");
-			if(x==null){
+			stored=(string)rkey.GetValue("cameraAvailable");
+			if(stored==null){
 				cameraCheckBox.Checked=true;
 			}else{
-				cameraCheckBox.Checked=x=="true";
+				cameraCheckBox.Checked=stored=="true";
 			}
 			
-			x=(string)rkey.GetValue("largeVideo");
-			largeVideoCheckBox.Checked=x=="true";
+			stored=(string)rkey.GetValue("largeVideo");
+			largeVideoCheckBox.Checked=stored=="true";
 			
-			x=(string)rkey.GetValue("serverLocation");
-			if(x==null){
+			stored=(string)rkey.GetValue("serverLocation");
+			if(stored==null){
 				locationText.Text="community.server.example";
 			}else{
-				locationText.Text=x;
+				locationText.Text=stored;
 			}
 			
 			// Despite the name, this value is the port part of the address, with the string "23"
 			// as its default.
-			x=(string)rkey.GetValue("serverName");
-			if(x==null){
+			stored=(string)rkey.GetValue("serverName");
+			if(stored==null){
 				serverNameText.Text="23";
 			}else{
-				serverNameText.Text=x;
+				serverNameText.Text=stored;
 			}
 			
 			// With no saved initials, the first two characters of the display name are used, or
 			// fewer if it is shorter, so an empty name gives empty initials.
-			x=(string)rkey.GetValue("initials");
-			if(x==null){
+			stored=(string)rkey.GetValue("initials");
+			if(stored==null){
 				int i=Math.Min(2,nameText.Text.Length);
 				initialTextBox.Text=nameText.Text.Substring(0,i);
 			}else{
-				initialTextBox.Text=x;
+				initialTextBox.Text=stored;
 			}
 			// Overrides the title set in InitializeComponent, so it must come after that call.
 			this.Text="Community Bar 3.2.2";
