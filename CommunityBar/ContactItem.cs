@@ -49,7 +49,7 @@ namespace CommunityBar
 			components = new System.ComponentModel.Container();
 		}
 
-		#region BarModel.Item members
+		#region BarInterface.Item members
 				
 		public override TooltipView GetTooltipView()
 		{	
@@ -59,8 +59,7 @@ namespace CommunityBar
 
 		public override Control GetView(int focus)
 		{
-			CbModel.Item item = this.presence;
-			Control tileView = item.GetTile(focus);
+			Control tileView = this.presence.GetTile(focus);
 			tileView.Dock = System.Windows.Forms.DockStyle.Fill;
 			return tileView;
 		}

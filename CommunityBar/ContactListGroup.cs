@@ -89,7 +89,7 @@ namespace CommunityBar
         }
         #endregion
 
-        #region BarModel.Group members
+        #region BarInterface.Group members
 
         /// <summary>
         /// A new tooltip view is built on each call, taking the list name as it is at that moment.

@@ -73,7 +73,7 @@ namespace CommunityBar
             RemoveGroup(clGroup);
         }
 
-        #region Bar.Section members
+        #region BarInterface.Section members
         public override TooltipView GetTooltipView()
         {
             // The same tooltip instance is returned on every call.

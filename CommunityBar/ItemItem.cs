@@ -78,7 +78,7 @@ namespace CommunityBar
 			}
 		}
 
-		#region BarModel.Item members
+		#region BarInterface.Item members
 		
 		public override TooltipView GetTooltipView()
 		{	
@@ -133,8 +133,7 @@ namespace CommunityBar
 
 		public override Control GetView(int focus)
 		{
-			Control tileView = this.modelItem.GetTile(focus);
-			return tileView;
+			return this.modelItem.GetTile(focus);
 		}
 		#endregion
 
@@ -151,9 +150,9 @@ namespace CommunityBar
 		/// </summary>
 		private void Place_FocusChanged(object sender, EventArgs e)
 		{
-			float newFocus = ((float)this.placeGroup.Place.Focus/(float)this.oldPlaceFocus);
-			float newGroupFocus = newFocus*(float)this.UserFocus;
-			float delta = newGroupFocus - (float)this.UserFocus;
+			float focusRatio = ((float)this.placeGroup.Place.Focus/this.oldPlaceFocus);
+			float newGroupFocus = focusRatio*this.UserFocus;
+			float delta = newGroupFocus - this.UserFocus;
 			this.pendingPlaceFocusChange += delta;
 			if(Math.Abs(this.pendingPlaceFocusChange) > 1)
 			{
@@ -184,12 +183,12 @@ namespace CommunityBar
 			
 			// Lowers by the importance but not below place focus, e.g. 70, place 50, importance 30
 			// gives 50; at or under place focus nothing changes.
-			int pbf = this.placeGroup.Place.Focus;
-			if(this.UserFocus > pbf)
+			int placeFocus = this.placeGroup.Place.Focus;
+			if(this.UserFocus > placeFocus)
 			{
-				if(this.UserFocus-e.Importance < pbf)
+				if(this.UserFocus-e.Importance < placeFocus)
 				{
-					this.UserFocus = pbf;
+					this.UserFocus = placeFocus;
 				}
 				else
 				{

@@ -11,7 +11,7 @@ namespace CommunityBar
 	public class ManageContactsForm : System.Windows.Forms.Form
 	{
 		private CbModel.MainModel mainModel;
-		private System.Windows.Forms.CheckedListBox contactsCheckedListBox1;
+		private System.Windows.Forms.CheckedListBox contactsCheckedListBox;
 		private System.Windows.Forms.Label instrLbl;
 		private System.Windows.Forms.Button okBtn;
 		private CbModel.ContactList contactList;
@@ -56,18 +56,18 @@ namespace CommunityBar
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.contactsCheckedListBox1 = new System.Windows.Forms.CheckedListBox();
+			this.contactsCheckedListBox = new System.Windows.Forms.CheckedListBox();
 			this.instrLbl = new System.Windows.Forms.Label();
 			this.okBtn = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
-			// contactsCheckedListBox1
+			// contactsCheckedListBox
 			// 
-			this.contactsCheckedListBox1.Location = new System.Drawing.Point(8, 32);
-			this.contactsCheckedListBox1.Name = "contactsCheckedListBox1";
-			this.contactsCheckedListBox1.Size = new System.Drawing.Size(208, 199);
-			this.contactsCheckedListBox1.TabIndex = 0;
-			this.contactsCheckedListBox1.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.contactsCheckedListBox1_ItemCheck);
+			this.contactsCheckedListBox.Location = new System.Drawing.Point(8, 32);
+			this.contactsCheckedListBox.Name = "contactsCheckedListBox";
+			this.contactsCheckedListBox.Size = new System.Drawing.Size(208, 199);
+			this.contactsCheckedListBox.TabIndex = 0;
+			this.contactsCheckedListBox.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.contactsCheckedListBox_ItemCheck);
 			// 
 			// instrLbl
 			// 
@@ -93,7 +93,7 @@ namespace CommunityBar
 			this.ClientSize = new System.Drawing.Size(232, 269);
 			this.Controls.Add(this.okBtn);
 			this.Controls.Add(this.instrLbl);
-			this.Controls.Add(this.contactsCheckedListBox1);
+			this.Controls.Add(this.contactsCheckedListBox);
 			this.Name = "ManageContactsForm";
 			this.Text = "Manage Contact List:";
 			this.ResumeLayout(false);
@@ -109,7 +109,7 @@ namespace CommunityBar
 		{
 			foreach(Person p in this.mainModel.People)
 			{
-				if(p != (Person)this.mainModel.Owner)
+				if(p != this.mainModel.Owner)
 				{
 					if(this.contactList.IsContact(p))
 					{
@@ -124,28 +124,28 @@ namespace CommunityBar
 		}
 		private void AddContact(Person p)
 		{
-			this.contactsCheckedListBox1.Items.Insert(0, p);
+			this.contactsCheckedListBox.Items.Insert(0, p);
 			// SetItemChecked raises ItemCheck; clearing checkActive makes the handler skip that
 			// one event and set the flag back.
 			this.checkActive = false;
-			this.contactsCheckedListBox1.SetItemChecked(0, true);
+			this.contactsCheckedListBox.SetItemChecked(0, true);
 		}
 		private void AddNonContact(Person p)
 		{
-			this.contactsCheckedListBox1.Items.Add(p, CheckState.Unchecked);
+			this.contactsCheckedListBox.Items.Add(p, CheckState.Unchecked);
 		}
-		private void contactsCheckedListBox1_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
+		private void contactsCheckedListBox_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
 		{
 			if(this.checkActive)
 			{
-				Person p = (Person)this.contactsCheckedListBox1.Items[e.Index];
+				Person p = (Person)this.contactsCheckedListBox.Items[e.Index];
 				// ItemCheck fires before the change is applied, so these read the neighbours'
 				// states as they were.
-				bool tailContact = this.contactsCheckedListBox1.CheckedIndices.Contains(e.Index-1);
-				bool headContact = this.contactsCheckedListBox1.CheckedIndices.Contains(e.Index+1);
+				bool tailContact = this.contactsCheckedListBox.CheckedIndices.Contains(e.Index-1);
+				bool headContact = this.contactsCheckedListBox.CheckedIndices.Contains(e.Index+1);
 				if(e.CurrentValue == CheckState.Unchecked)
 				{
-					this.contactsCheckedListBox1.Items.Remove(p);
+					this.contactsCheckedListBox.Items.Remove(p);
 					this.AddContact(p);
 					// After p moves to the top, e.Index holds the item formerly above it, so
 					// NewValue keeps that item's state; at index 0 it is p itself.
@@ -171,7 +171,7 @@ namespace CommunityBar
 				{
 					if(CheckState.Checked == e.CurrentValue)
 					{
-						this.contactsCheckedListBox1.Items.Remove(p);
+						this.contactsCheckedListBox.Items.Remove(p);
 						this.AddNonContact(p);
 						// After p moves to the end, e.Index holds the item formerly below it, or p
 						// again if it was last.

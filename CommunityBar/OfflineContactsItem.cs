@@ -6,14 +6,11 @@ using BarInterface;
 namespace CommunityBar
 {
 	/// <summary>
-	/// Summary description for OfflineContacts.
+	/// Summary row of a contact list group showing how many contacts are offline; its tooltip
+	/// lists them.
 	/// </summary>
 	public class OfflineContactsItem : BarInterface.Item
 	{
-		/// <summary>
-		/// Summary row of a contact list group showing how many contacts are offline; its tooltip
-		/// lists them.
-		/// </summary>
 		private ContactList contactList;
 		private Label display;
 		private OfflineContactsTooltipView tooltip;
@@ -90,7 +87,7 @@ namespace CommunityBar
             this.display.Text = contactCount+" Offline";
         }
 
-		#region BarModel.Item
+		#region BarInterface.Item members
 		
 		public override TooltipView GetTooltipView()
 		{
@@ -104,7 +101,7 @@ namespace CommunityBar
 		}
 		#endregion
 
-		#region BarModel.CbModel members
+		#region CbModel.ContactList members
 		/// <summary>
 		/// Recounts the offline contacts, then rewrites the label.
 		/// </summary>

@@ -179,7 +179,7 @@ namespace CommunityBar
             this.placeFocusTrackBar.TickFrequency = 5;
             this.placeFocusTrackBar.TickStyle = System.Windows.Forms.TickStyle.TopLeft;
             this.placeFocusTrackBar.Value = 5;
-            this.placeFocusTrackBar.Scroll += new System.EventHandler(this.trackBar1_Scroll);
+            this.placeFocusTrackBar.Scroll += new System.EventHandler(this.placeFocusTrackBar_Scroll);
             // 
             // PlaceTooltipView
             // 
@@ -459,13 +459,11 @@ namespace CommunityBar
 			else
 			{
 				// Remainder are a grid in a 4-1 layout
-				x = (n - 2) % 4;
-				y = (n - 2) / 4 + 1;
+				x = (n - 2) % GRID_WIDTH;
+				y = (n - 2) / GRID_WIDTH + 1;
 			}
 
-			Point p = new Point(x * ITEM_SIDE, y * ITEM_SIDE);
-
-			return p;
+			return new Point(x * ITEM_SIDE, y * ITEM_SIDE);
 		}
 
         /// <summary>
@@ -517,8 +515,8 @@ namespace CommunityBar
             // The button caption doubles as the item type passed to CreateItem.
             string type = ((Button)sender).Text;
 			place.CreateItem(type);
-            string userKey = ((Person)this.mainModel.Owner).Key;
-            string userName = ((Person)this.mainModel.Owner).DisplayName;
+            string userKey = this.mainModel.Owner.Key;
+            string userName = this.mainModel.Owner.DisplayName;
             if (mainModel.isEventQuestions)
             {
                 place.createItem_btnClick(type, userKey, userName);
@@ -581,7 +579,7 @@ namespace CommunityBar
 			}
 		}
 
-        private void trackBar1_Scroll(object sender, System.EventArgs e)
+        private void placeFocusTrackBar_Scroll(object sender, System.EventArgs e)
         {
             this.place.Focus = placeFocusTrackBar.Value;
             // The change is logged only when one of these model flags is set. The focus value is

@@ -16,7 +16,7 @@ namespace CommunityBar
 	public class PlacesSection : Section
 	{
 		MainModel model;
-		Hashtable placesToGroups, invitationPlacestoGroups;
+		Hashtable placesToGroups, invitationPlacesToGroups;
 
 		PlacesTooltipView ttView;
 
@@ -31,7 +31,7 @@ namespace CommunityBar
 			Title = "Places";
 
 			placesToGroups = new Hashtable();
-			invitationPlacestoGroups = new Hashtable();
+			invitationPlacesToGroups = new Hashtable();
 
 			ttView = new PlacesTooltipView(this.model);
 
@@ -95,7 +95,7 @@ namespace CommunityBar
 			// refreshes its items.
 			if (!placesToGroups.Contains(e.Place))
 			{
-				if (!invitationPlacestoGroups.Contains(e.Place))
+				if (!invitationPlacesToGroups.Contains(e.Place))
 				{
 					placeGroup = new PlaceGroup(model, this, e.Place);
 					placesToGroups.Add(e.Place, placeGroup);
@@ -103,10 +103,10 @@ namespace CommunityBar
 				}
 				else
 				{
-					placeGroup = (PlaceGroup)invitationPlacestoGroups[e.Place];
+					placeGroup = (PlaceGroup)invitationPlacesToGroups[e.Place];
 					// The group moves to the joined map, so a later uninvite or new invitation
 					// leaves it alone.
-					invitationPlacestoGroups.Remove(e.Place);
+					invitationPlacesToGroups.Remove(e.Place);
 					placesToGroups.Add(e.Place, placeGroup);
 					placeGroup.RemoveInvitation();
 				}
@@ -131,18 +131,18 @@ namespace CommunityBar
 			// Adding a place that already has an invitation group throws, because Hashtable.Add
 			// rejects duplicate keys.
 			PlaceGroup placeGroup = new PlaceGroup(model, this, e.Place);
-			invitationPlacestoGroups.Add(e.Place, placeGroup);
+			invitationPlacesToGroups.Add(e.Place, placeGroup);
 			AddGroup(placeGroup);
 			placeGroup.ShowInvitation();
 		}
 
 		private void Owner_UninvitedPlace(object sender, PlaceEventArgs e)
 		{
-			if (invitationPlacestoGroups.Contains(e.Place))
+			if (invitationPlacesToGroups.Contains(e.Place))
 			{
-				PlaceGroup placeGroup = (PlaceGroup)invitationPlacestoGroups[e.Place];
+				PlaceGroup placeGroup = (PlaceGroup)invitationPlacesToGroups[e.Place];
 				RemoveGroup(placeGroup);
-				invitationPlacestoGroups.Remove(e.Place);
+				invitationPlacesToGroups.Remove(e.Place);
 			}
 		}
 	}
